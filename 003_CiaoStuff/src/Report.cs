@@ -36,7 +36,7 @@ namespace CiaoStuff
 
         static void ReportClient_PropertyChange(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "IsConnected")
+            if (e.PropertyName == "IsConnected" && ReportClient.IsConnected)
                 ReportClient.Send(p.Buffer);
         }
 
@@ -44,16 +44,19 @@ namespace CiaoStuff
         /// Saves the specifed exception report in xml format
         /// </summary>
         /// <param name="Ex">Exception report</param>
-        public static void SaveReport(Exception Ex)
+        /// <returns>The path of the saved report</returns>
+        public static string SaveReport(Exception Ex)
         {
             string FileName = DateTime.Now.ToString();
-            FileName = "Exceptions\\Exception." + FileName + ".xml";
+            FileName = "Exception." + FileName + ".xml";
             FileName = FileName.Replace("/", "-").Replace(":", ".");
+            FileName = Path.Combine("Exceptions", FileName);
             if (!Directory.Exists("Exceptions"))
             {
                 Directory.CreateDirectory("Exceptions");
             }
             Serializer.SaveObject(Ex, FileName, Serializer.FormatterType.SOAP);
+            return FileName;
         }
 
         /// <summary>

@@ -196,6 +196,10 @@ namespace CSockets
             try
             {
                 packetsize = ((Packet)asyn.AsyncState).StateSocket.EndReceive(asyn);
+
+                // 0 bytes: the server has closed the connection.
+                if (packetsize == 0)
+                    throw new SocketException((int)SocketError.ConnectionReset);
             }
             catch (SocketException)
             {

@@ -171,8 +171,8 @@ namespace CSockets
                 }
 
                 ClientSockets.Clear();
-                ServerSocket.Close();
                 IsRunning = false;
+                ServerSocket.Close();
             }
         }
 
@@ -233,6 +233,10 @@ namespace CSockets
             try
             {
                 packetsize = ((Packet)asyn.AsyncState).StateSocket.EndReceive(asyn);
+
+                // 0 bytes: the client has closed the connection.
+                if (packetsize == 0)
+                    throw new SocketException((int)SocketError.ConnectionReset);
             }
             catch (SocketException)
             {

@@ -21,7 +21,7 @@ namespace Mail
             s.Close();
 
             // SMTP server
-            string SMTP = "smtp.mail.yahoo.com";
+            string SMTP = Environment.GetEnvironmentVariable("CIAO_SMTP_SERVER") ?? "smtp.mail.yahoo.com";
 
             // Send an exception report message
             MailMessage msg = new MailMessage(
