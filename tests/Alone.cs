@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -11,7 +12,7 @@ static class Alone
 {
     public static void Main(string[] args)
     {
-        Type.GetType(args[0]).GetMethod(args[1]).Invoke(null, null);
+        Type.GetType(args[0]).GetMethod(args[1], BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         Thread.Sleep(1000);
         Console.Write("alive");
     }

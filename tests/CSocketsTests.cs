@@ -65,7 +65,7 @@ public class CSocketsTests
         Alone.StaysAlive(typeof(CSocketsTests), nameof(StartConnectStop));
     }
 
-    public static void StartConnectStop()
+    internal static void StartConnectStop()
     {
         for (int port = 9110; port < 9120; port++)
         {

@@ -69,7 +69,7 @@ public class CiaoStuffTests
         Alone.StaysAlive(typeof(CiaoStuffTests), nameof(SendReportToNowhere));
     }
 
-    public static void SendReportToNowhere()
+    internal static void SendReportToNowhere()
     {
         Report.SendReportToServer(new Exception("lost"), IPAddress.Loopback, 9104);
     }

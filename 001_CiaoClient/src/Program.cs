@@ -23,7 +23,7 @@ namespace CiaoClient
 			if (MessageBox.Show("Details: " + e.Exception.Message + ".\r\nDo you want to report this error?", "Unhandled exception", MessageBoxButtons.YesNo) == DialogResult.Yes)
             {
                 IPAddress serverAddress;
-                ClientConfiguration configuration = (ClientConfiguration)Serializer.LoadObject("conf.xml", Serializer.FormatterType.XML);
+                ClientConfiguration configuration = (ClientConfiguration)Serializer.LoadObject("conf.xml", Serializer.FormatterType.SOAP);
 
                 if (MainClientForm.IsIP(configuration.ReportServer))
                 {
