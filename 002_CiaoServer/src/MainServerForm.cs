@@ -86,10 +86,10 @@ namespace CiaoServer
 			if (report != null)
 			{
 				string fileName = Report.SaveReport(report);
-				if (configuration.ReportError && configuration.UseAuthentication)
-					Report.SendReportToMail(fileName, configuration.EMail, configuration.EMail, configuration.SmtpServer, configuration.UserName, configuration.Password);
-				else if (configuration.ReportError)
-					Report.SendReportToMail(fileName, configuration.EMail, configuration.EMail, configuration.SmtpServer, null, null);
+				if (configuration.ReportError)
+					Report.SendReportToMail(fileName, configuration.EMail, configuration.EMail, configuration.SmtpServer,
+						configuration.UseAuthentication ? configuration.UserName : null,
+						configuration.UseAuthentication ? configuration.Password : null);
 			}
 			return new List<Packet>();
 		}
