@@ -38,6 +38,14 @@ public class ClientTests
         using (var form = new MainClientForm())
         {
             form.Show();
+            string shown = null;
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) => { timer.Stop(); Form box = Application.OpenForms.Cast<Form>().Last(); shown = box.Text; box.Close(); };
+            timer.Start();
+            form.Controls["port"].Text = "abc";
+            form.Controls.OfType<Button>().Single().PerformClick();
+            Assert.Equal("Error", shown);
+
             form.Controls["port"].Text = "9106";
             form.Controls.OfType<Button>().Single().PerformClick();
 

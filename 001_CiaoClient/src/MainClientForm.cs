@@ -85,7 +85,14 @@ namespace CiaoClient
 				return;
 			}
 
-			client = new Client(serverAddress, Convert.ToInt32(portBox.Text));
+			int port;
+			if (!int.TryParse(portBox.Text, out port) || port < 1 || port > 65535)
+			{
+				MessageBox.Show("Port must be between 1 and 65535.", "Error");
+				return;
+			}
+
+			client = new Client(serverAddress, port);
 			client.PropertyChange += new PropertyChangedEventHandler(client_PropertyChange);
 			stateLabel.Text = "Connecting...";
 			client.Connect();
