@@ -20,9 +20,9 @@ namespace CSockets
     public class Server
     {
         /// <summary>
-        /// Variable for frTimer - timer responsible for handling queue of packets
+        /// Timer responsible for handling queue of packets
         /// </summary>
-        System.Timers.Timer FrTimer = new System.Timers.Timer(1000);
+        System.Timers.Timer QueueTimer = new System.Timers.Timer(1000);
         
         /// <summary>
         /// Variable for SynTimer - timer responsible for checking if client is online
@@ -152,7 +152,7 @@ namespace CSockets
             ServerSocket.Listen(5);
             IsRunning = true;
             ServerSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
-            FrTimer.Start();
+            QueueTimer.Start();
             SynTimer.Start();
         }
 
@@ -299,7 +299,7 @@ namespace CSockets
         /// <summary>
         /// Proceed packet from queue
         /// </summary>
-        private void FTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void QueueTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             ProceedPacketFromQueue();
         }
@@ -312,10 +312,9 @@ namespace CSockets
             if (clientSockets.Count > 0)
             {
                 List<Packet> packetsToSend = new List<Packet>();
-                string SYN = "SYN";
 
                 for(int i =0; i<clientSockets.Count;i++)
-                    packetsToSend.Add(new Packet(clientSockets[i], (object)SYN));
+                    packetsToSend.Add(new Packet(clientSockets[i], "SYN"));
 
                 SendPackets(packetsToSend);
             }
@@ -347,7 +346,7 @@ namespace CSockets
             packetHandler = Handler;
             ClientSockets = new List<Socket>();
             Queue = new List<Packet>();
-            FrTimer.Elapsed += new System.Timers.ElapsedEventHandler(FTimer_Elapsed);
+            QueueTimer.Elapsed += new System.Timers.ElapsedEventHandler(QueueTimer_Elapsed);
             SynTimer.Elapsed += new System.Timers.ElapsedEventHandler(SynTimer_Elapsed);
         }
     }
