@@ -18,7 +18,7 @@ namespace CiaoStuff
         /// Represents a client which will send the error report to the error report server
         /// </summary>
         private static Client ReportClient;
-        private static Packet p;
+        private static Packet ReportPacket;
 
         /// <summary>
         /// Sends the specified exception report to the specified server
@@ -28,7 +28,7 @@ namespace CiaoStuff
         /// <param name="ServerPort">Ciao Report Server Port</param>
         public static void SendReportToServer(Exception Ex, IPAddress ServerAddress, int ServerPort)
         {
-            p = new Packet(null,Ex);
+            ReportPacket = new Packet(null,Ex);
             ReportClient = new Client(ServerAddress,ServerPort);
             ReportClient.PropertyChange += new PropertyChangedEventHandler(ReportClient_PropertyChange);
             ReportClient.Connect();
@@ -37,7 +37,7 @@ namespace CiaoStuff
         static void ReportClient_PropertyChange(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "IsConnected" && ReportClient.IsConnected)
-                ReportClient.Send(p.Buffer);
+                ReportClient.Send(ReportPacket.Buffer);
         }
 
         /// <summary>
@@ -70,18 +70,18 @@ namespace CiaoStuff
         /// <param name="Password">The SMTP server password</param>
         public static void SendReportToMail(string FileName,string TargetEmail,string SenderEmail,string SmtpServer,string UserName,string Password)
         {
-            SmtpClient Client = new SmtpClient(SmtpServer);
+            SmtpClient MailClient = new SmtpClient(SmtpServer);
             MailMessage Message = new MailMessage(SenderEmail, TargetEmail, "Ciao Report", "This is an automated message send from Ciao Report server");
             Message.Attachments.Add(new Attachment(FileName));
             if (UserName != null || Password != null)
             {
-                Client.Credentials = new NetworkCredential(UserName, Password);
+                MailClient.Credentials = new NetworkCredential(UserName, Password);
             }
-            Client.SendCompleted += new SendCompletedEventHandler(Client_SendCompleted);
-            Client.SendAsync(Message, new object[] { Message, FileName });
+            MailClient.SendCompleted += new SendCompletedEventHandler(MailClient_SendCompleted);
+            MailClient.SendAsync(Message, new object[] { Message, FileName });
         }
 
-        static void Client_SendCompleted(object sender, AsyncCompletedEventArgs e)
+        static void MailClient_SendCompleted(object sender, AsyncCompletedEventArgs e)
         {
             ((MailMessage)((object[])e.UserState).GetValue(0)).Dispose();
             File.Delete((string)((object[])e.UserState).GetValue(1));
